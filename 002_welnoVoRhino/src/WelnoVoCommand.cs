@@ -38,7 +38,8 @@ namespace welnoVo.Rhino
                 if (!wasVisible)
                 {
                     // The delay gives the newly opened panel time to construct and register itself
-                    // before reloading; the continuation runs on a thread-pool thread.
+                    // before reloading; the continuation runs on a thread-pool thread, and the panel
+                    // hands the reload to its web view's dispatcher.
                     System.Threading.Tasks.Task.Delay(500).ContinueWith(_ =>
                     {
                         try

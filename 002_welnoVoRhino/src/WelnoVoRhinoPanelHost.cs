@@ -29,12 +29,17 @@ namespace welnoVo.Rhino
 
         public void ReloadWebView()
         {
-            try
+            // WebView2 can be used only on the thread that made it, and the command calls this from
+            // a thread-pool thread, so the reload is handed to the web view's own dispatcher.
+            _webView?.Dispatcher.BeginInvoke(new Action(() =>
             {
-                // Silently does nothing before the browser exists; reload errors are swallowed.
-                _webView?.Browser?.Reload();
-            }
-            catch (Exception) { }
+                try
+                {
+                    // Silently does nothing before the browser exists; reload errors are swallowed.
+                    _webView.Browser?.Reload();
+                }
+                catch (Exception) { }
+            }));
         }
     }
 }

@@ -40,10 +40,15 @@ namespace welnoVo.Rhino
             // Attach to navigation events to register/unregister the bridge
             webView.CoreWebView2.NavigationStarting += (_, args) =>
             {
-                // NavigationStarting fires before the new page loads, so the registration already
-                // matches the target URL when its scripts run.
-                UpdateBridgeRegistration(args.Uri);
+                // NavigationStarting fires before the new page loads, so the bridge is already gone
+                // when an untrusted page's scripts run. It is added only once the trusted page has
+                // committed, or is still shown after a navigation ends, so a pending or cancelled
+                // navigation never hands it to the page still shown.
+                if (!Config.IsBridgeOrigin(args.Uri))
+                    UpdateBridgeRegistration(args.Uri);
             };
+            webView.CoreWebView2.ContentLoading += (_, _) => UpdateBridgeRegistration(webView.CoreWebView2.Source);
+            webView.CoreWebView2.NavigationCompleted += (_, _) => UpdateBridgeRegistration(webView.CoreWebView2.Source);
 
             // Initial registration for the current URL
             UpdateBridgeRegistration(webView.CoreWebView2.Source);
@@ -177,13 +182,11 @@ namespace welnoVo.Rhino
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
                 if (doc == null)
                     return;
-                // A fresh EarthAnchorPoint is assigned, so any other anchor settings the document
-                // held are not carried over, only latitude and longitude.
-                var earthAnchorPoint = new EarthAnchorPoint
-                {
-                    EarthBasepointLatitude = location.lat,
-                    EarthBasepointLongitude = location.lng
-                };
+                // The document's own anchor is changed and assigned back, so its other settings
+                // (elevation, base point, north) are kept; only latitude and longitude change.
+                var earthAnchorPoint = doc.EarthAnchorPoint;
+                earthAnchorPoint.EarthBasepointLatitude = location.lat;
+                earthAnchorPoint.EarthBasepointLongitude = location.lng;
                 doc.EarthAnchorPoint = earthAnchorPoint;
 
             }
@@ -202,9 +205,11 @@ namespace welnoVo.Rhino
             var document = RhinoDoc.ActiveDoc;
             if (document == null)
                 return;
-            // Unlike GetLocation, this does not check EarthLocationIsSet, so the page is sent
-            // whatever latitude and longitude the document holds.
+            // As in GetLocation, a document with no earth location set sends nothing, so the page
+            // never takes the default position for a location.
             EarthAnchorPoint earthAnchorPoint = document.EarthAnchorPoint;
+            if (!earthAnchorPoint.EarthLocationIsSet())
+                return;
             var location = new Location
             {
                 lat = earthAnchorPoint.EarthBasepointLatitude,

@@ -1,6 +1,7 @@
 using Eto.Forms;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -15,11 +16,27 @@ namespace welnoVo.Rhino
     {
         private readonly global::Eto.Forms.WebView _webView;
         private bool _isInitialized;
+        private readonly List<string> _documentScripts = new List<string>();
 
         public EtoWebViewAdapter(global::Eto.Forms.WebView webView)
         {
             _webView = webView ?? throw new ArgumentNullException(nameof(webView));
             _webView.MessageReceived += OnMessageReceived;
+            _webView.Navigated += OnNavigated;
+            _webView.DocumentLoaded += (_, _) =>
+                NavigationCompleted?.Invoke(this, new NavigationCompletedEventArgs { IsSuccess = true });
+        }
+
+        /// <summary>
+        /// Eto has no document-created hook: the registered scripts run again when a new page has
+        /// begun loading, then SourceChanged reports its URL.
+        /// </summary>
+        private void OnNavigated(object sender, global::Eto.Forms.WebViewLoadedEventArgs e)
+        {
+            foreach (var script in _documentScripts)
+                _webView.ExecuteScript(script);
+
+            SourceChanged?.Invoke(this, new SourceChangedEventArgs { Source = e.Uri?.ToString() });
         }
 
         private void OnMessageReceived(object sender, global::Eto.Forms.WebViewMessageEventArgs e)
@@ -112,11 +129,11 @@ namespace welnoVo.Rhino
             try
             {
                 // Base64 keeps quotes, backslashes and line breaks in the JSON from breaking the
-                // single-quoted script literal. atob yields Latin-1 characters, so non-ASCII text
-                // reaches the page as its raw UTF-8 byte sequence.
+                // single-quoted script literal. atob yields one character per byte, so the bytes
+                // are decoded as UTF-8 in the page and non-ASCII text arrives as written.
                 var b64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
                 _webView.ExecuteScript(
-                    "(function(){try{var s=atob('" + b64 + "'); window.dispatchEvent(new MessageEvent('message',{data:s}));}catch(e){}})();");
+                    "(function(){try{var s=new TextDecoder().decode(Uint8Array.from(atob('" + b64 + "'),function(c){return c.charCodeAt(0);})); window.dispatchEvent(new MessageEvent('message',{data:s}));}catch(e){}})();");
             }
             catch
             {
@@ -126,9 +143,12 @@ namespace welnoVo.Rhino
 
         public Task AddScriptToExecuteOnDocumentCreatedAsync(string script)
         {
-            // This runs once against the current document, not on each later document load.
+            // This runs against the current document now and on each later page (OnNavigated).
             if (!string.IsNullOrEmpty(script))
+            {
+                _documentScripts.Add(script);
                 _webView.ExecuteScript(script);
+            }
 
             return Task.CompletedTask;
         }

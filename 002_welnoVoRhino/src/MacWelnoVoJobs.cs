@@ -137,6 +137,9 @@ namespace welnoVo.Rhino
             {
                 var allJobs = await GetAllJobs(baseUrl);
 
+                // An exact id wins over an earlier job whose id only begins with it.
+                JObject prefixMatch = null;
+
                 foreach (JToken job in allJobs)
                 {
                     if (job is JObject jobObj)
@@ -145,15 +148,17 @@ namespace welnoVo.Rhino
                             jobObj["id"]?.ToString() ??
                             jobObj["jobId"]?.ToString();
 
-                        if (jobIdFromList == jobId ||
-                            (jobIdFromList?.StartsWith(jobId) ?? false))
+                        if (jobIdFromList == jobId)
                         {
                             return jobObj;
                         }
+
+                        if (prefixMatch == null && (jobIdFromList?.StartsWith(jobId) ?? false))
+                            prefixMatch = jobObj;
                     }
                 }
 
-                return null;
+                return prefixMatch;
             }
             catch (Exception ex)
             {
@@ -197,6 +202,8 @@ namespace welnoVo.Rhino
                 }
             }
 
+            // A string or list "output" holds URLs; GetResult puts the first of a URL list there.
+            AddFromToken(resultData["output"], urls);
             AddFromToken(resultData["imageLinks"], urls);
             AddFromToken(resultData["modelUrl"], urls);
             AddFromToken(resultData["videoUrl"], urls);
@@ -244,6 +251,8 @@ namespace welnoVo.Rhino
                     ext = ".mp4";
                 else if (mediaUrl.Contains(".jpg"))
                     ext = ".jpg";
+                else if (Path.HasExtension(new Uri(mediaUrl).AbsolutePath))
+                    ext = Path.GetExtension(new Uri(mediaUrl).AbsolutePath);
 
                 string fileName = $"welnovo_{DateTime.Now:yyyyMMdd_HHmmss}{ext}";
                 string filePath = Path.Combine(galleryPath, fileName);
@@ -447,6 +456,9 @@ namespace welnoVo.Rhino
 
                     throw new Exception("Download failed");
                 }
+
+                if (completed)
+                    throw new Exception($"Job completed without a media URL: {resultData}");
 
                 retry++;
             }

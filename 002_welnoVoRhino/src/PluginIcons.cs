@@ -38,10 +38,10 @@ namespace welnoVo.Rhino
         {
             try
             {
-                using (var stream = OpenResource(Config.PluginImageResource))
-                {
-                    if (stream != null) return new System.Drawing.Bitmap(stream);
-                }
+                // A Bitmap reads from its stream for its whole life, so the stream is not closed;
+                // the image is cached for the process.
+                var stream = OpenResource(Config.PluginImageResource);
+                if (stream != null) return new System.Drawing.Bitmap(stream);
             }
             catch (Exception) { }
             // Callers must handle null here; unlike the icon there is no default image.

@@ -572,7 +572,8 @@ namespace welnoVo.Rhino
         }
 
         /// <summary>
-        /// Adds a picture frame in 3D space aligned with the camera and sized to the viewport frustum.
+        /// Adds a picture frame in 3D space aligned with the camera, as high as the viewport frustum
+        /// and as wide as the image's aspect ratio makes it.
         /// </summary>
         internal bool CreatePictureFrameInViewport(string imagePath)
         {
@@ -666,11 +667,14 @@ namespace welnoVo.Rhino
                         frameWidth = frustumW;
                         frameHeight = frustumH;
                     }
+                    // The width follows the image, so an image captured at another aspect ratio
+                    // than the viewport's is not stretched to the frustum.
+                    frameWidth = frameHeight * aspectRatio;
                     Point3d planeCenter = cameraLoc + direction * planeDist;
                     planeCenter += right * xCenter;
                     planeCenter += up * yCenter;
                     // This moves from the centre to the lower-left corner, which becomes the plane
-                    // origin, so the frame covers the view.
+                    // origin, so the frame is centred on the view.
                     Point3d basePoint = planeCenter - right * (frameWidth / 2.0) - up * (frameHeight / 2.0);
                     var plane = new Plane(basePoint, right, up);
                     Guid guid = doc.Objects.AddPictureFrame(plane, imagePath, false, frameWidth, frameHeight, false, false);

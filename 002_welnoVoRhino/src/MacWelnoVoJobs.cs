@@ -251,8 +251,8 @@ namespace welnoVo.Rhino
                     ext = ".mp4";
                 else if (mediaUrl.Contains(".jpg"))
                     ext = ".jpg";
-                else if (Path.HasExtension(new Uri(mediaUrl).AbsolutePath))
-                    ext = Path.GetExtension(new Uri(mediaUrl).AbsolutePath);
+                else if (Path.GetExtension(new Uri(mediaUrl).AbsolutePath) is { Length: > 0 } urlExt)
+                    ext = urlExt;
 
                 string fileName = $"welnovo_{DateTime.Now:yyyyMMdd_HHmmss}{ext}";
                 string filePath = Path.Combine(galleryPath, fileName);

@@ -643,17 +643,14 @@ namespace welnoVo.Rhino
                     }
                     double xCenter = (l + r) * 0.5;
                     double yCenter = (bot + t) * 0.5;
-                    double frustumW = Math.Abs(r - l);
                     double frustumH = Math.Abs(t - bot);
-                    double frameWidth;
                     double frameHeight;
                     if (viewport.IsPerspectiveProjection)
                     {
                         // The frustum extents are measured at depth fl, so they grow linearly with
-                        // depth. For example, with fl = 1, l = -0.5, r = 0.5 and planeDist = 20,
-                        // the frame is 20 wide.
+                        // depth. For example, with fl = 1, bot = -0.5, t = 0.5 and planeDist = 20,
+                        // the frame is 20 high.
                         double scale = planeDist / fl;
-                        frameWidth = frustumW * scale;
                         frameHeight = frustumH * scale;
                         // An off-centre frustum (l + r not 0) shifts the frame centre, and that
                         // offset scales with depth as well.
@@ -664,12 +661,11 @@ namespace welnoVo.Rhino
                     {
                         // In a parallel projection the extents do not change with depth, so they
                         // are used as they are.
-                        frameWidth = frustumW;
                         frameHeight = frustumH;
                     }
                     // The width follows the image, so an image captured at another aspect ratio
                     // than the viewport's is not stretched to the frustum.
-                    frameWidth = frameHeight * aspectRatio;
+                    double frameWidth = frameHeight * aspectRatio;
                     Point3d planeCenter = cameraLoc + direction * planeDist;
                     planeCenter += right * xCenter;
                     planeCenter += up * yCenter;

@@ -27,7 +27,7 @@ namespace welnoVo.Rhino
     {
         public string Host;
         protected readonly WebView2 webView;
-        private bool _bridgeAttached = false;
+        private bool _bridgeAttached;
 
         public abstract string GetLocation();
         public abstract void UpdateLocation(string args);
@@ -59,18 +59,17 @@ namespace welnoVo.Rhino
             try
             {
                 bool isBridgeOrigin = Config.IsBridgeOrigin(url);
-                bool hostIsRegistered = _bridgeAttached;
 
                 // The host object is added only when the new URL passes Config.IsBridgeOrigin and
                 // removed when it does not, so pages from other origins never see "bridge"; the
                 // flag keeps add and remove from running twice.
-                if (isBridgeOrigin && !hostIsRegistered)
+                if (isBridgeOrigin && !_bridgeAttached)
                 {
                     // Register bridge on the required origin
                     webView.CoreWebView2.AddHostObjectToScript("bridge", this);
                     _bridgeAttached = true;
                 }
-                else if (!isBridgeOrigin && hostIsRegistered)
+                else if (!isBridgeOrigin && _bridgeAttached)
                 {
                     // Unregister bridge when navigating away from the required origin
                     webView.CoreWebView2.RemoveHostObjectFromScript("bridge");
@@ -94,9 +93,9 @@ namespace welnoVo.Rhino
         public void OnLocationChanged(double latitude, double longitude)
         {
 
-            var webView = this.webView.CoreWebView2;
+            var coreWebView2 = webView.CoreWebView2;
             // Throws before CoreWebView2 exists; the caller above catches it.
-            if (webView == null)
+            if (coreWebView2 == null)
                 throw new InvalidOperationException("WebView2 is not initialized.");
 
             var location = new Location
@@ -113,9 +112,7 @@ namespace welnoVo.Rhino
                 type = "location:changed",
                 data = location
             };
-            // to string
-            string messageString = JsonConvert.SerializeObject(message);
-            webView.PostWebMessageAsJson(messageString);
+            coreWebView2.PostWebMessageAsJson(JsonConvert.SerializeObject(message));
         
         }
     }
@@ -210,12 +207,7 @@ namespace welnoVo.Rhino
             EarthAnchorPoint earthAnchorPoint = document.EarthAnchorPoint;
             if (!earthAnchorPoint.EarthLocationIsSet())
                 return;
-            var location = new Location
-            {
-                lat = earthAnchorPoint.EarthBasepointLatitude,
-                lng = earthAnchorPoint.EarthBasepointLongitude
-            };
-            OnLocationChanged(location.lat, location.lng);
+            OnLocationChanged(earthAnchorPoint.EarthBasepointLatitude, earthAnchorPoint.EarthBasepointLongitude);
             } catch (Exception) { // nothing to do
             }
         }

@@ -54,11 +54,9 @@ namespace welnoVo.Rhino
                 lng = longitude
             };
 
-            var eventNameLocationChanged = "location:changed";
-
             // The page receives {"eventName":"location:changed","args":{"lat":..,"lng":..}}; both
             // names are the contract with the script.
-            var messageToSend = new { eventName = eventNameLocationChanged, args = location };
+            var messageToSend = new { eventName = "location:changed", args = location };
             webViewAdapter.PostWebMessageAsJson(JsonConvert.SerializeObject(messageToSend));
         }
 

@@ -23,8 +23,7 @@ namespace welnoVo.Rhino
 
         private static RhinoWebView CreateWebView()
         {
-            var rw = new RhinoWebView();
-            return rw;
+            return new RhinoWebView();
         }
 
         public void ReloadWebView()

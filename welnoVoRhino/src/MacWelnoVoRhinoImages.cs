@@ -610,19 +610,19 @@ namespace welnoVo.Rhino
                     up.Unitize();
                     double aspectRatio = (double)image.Width / image.Height;
                     // Use the actual render viewport frustum at the target.
-                    double fl;
+                    double nearDistance;
                     double l;
                     double r;
                     double bot;
                     double t;
-                    double vpAspect;
+                    double farDistance;
                     // If the frustum cannot be read, or its near distance is not positive, this
                     // falls back to a unit-depth frustum 10 high, widened by the viewport aspect
                     // ratio.
-                    if (!viewport.GetFrustum(out l, out r, out bot, out t, out fl, out vpAspect) || fl <= 0)
+                    if (!viewport.GetFrustum(out l, out r, out bot, out t, out nearDistance, out farDistance) || nearDistance <= 0)
                     {
-                        fl = 1.0;
-                        vpAspect = (double)viewport.Size.Width / viewport.Size.Height;
+                        nearDistance = 1.0;
+                        double vpAspect = (double)viewport.Size.Width / viewport.Size.Height;
 
                         const double frustumHeightAtUnitDepth = 10.0;
 
@@ -634,12 +634,12 @@ namespace welnoVo.Rhino
                     }
                     double distance = cameraLoc.DistanceTo(target);
                     double planeDist = distance;
-                    // If the camera sits at or inside the focal distance, or almost on the target,
+                    // If the camera sits at or inside the near distance, or almost on the target,
                     // the frame is pushed out to 1.5 times that distance (at least 0.1) so it lies
                     // in front of the camera.
-                    if (planeDist <= fl || planeDist < 0.1)
+                    if (planeDist <= nearDistance || planeDist < 0.1)
                     {
-                        planeDist = Math.Max(fl * 1.5, 0.1);
+                        planeDist = Math.Max(nearDistance * 1.5, 0.1);
                     }
                     double xCenter = (l + r) * 0.5;
                     double yCenter = (bot + t) * 0.5;
@@ -647,10 +647,10 @@ namespace welnoVo.Rhino
                     double frameHeight;
                     if (viewport.IsPerspectiveProjection)
                     {
-                        // The frustum extents are measured at depth fl, so they grow linearly with
-                        // depth. For example, with fl = 1, bot = -0.5, t = 0.5 and planeDist = 20,
-                        // the frame is 20 high.
-                        double scale = planeDist / fl;
+                        // The frustum extents are measured at the near distance, so they grow linearly
+                        // with depth. For example, with nearDistance = 1, bot = -0.5, t = 0.5 and
+                        // planeDist = 20, the frame is 20 high.
+                        double scale = planeDist / nearDistance;
                         frameHeight = frustumH * scale;
                         // An off-centre frustum (l + r not 0) shifts the frame centre, and that
                         // offset scales with depth as well.
@@ -868,33 +868,30 @@ namespace welnoVo.Rhino
                     {
                         continue;
                     }
-                    if (!double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double xr))
+                    if (!double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double x))
                     {
                         continue;
                     }
-                    if (!double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double yrOld))
+                    if (!double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double y))
                     {
                         continue;
                     }
-                    if (!double.TryParse(parts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double zr))
+                    if (!double.TryParse(parts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double z))
                     {
                         continue;
                     }
                     // This writes (x, y, z) as (x, z, -y). For example, Rhino "v 1 2 3" becomes "v
                     // 1 3 -2". Normals get the same rotation, so they stay consistent with the
                     // vertices.
-                    double yDisplay = xr;
-                    double zDisplay = zr;
-                    double yDisplayFinal = -yrOld;
                     if (parts.Length == 4)
                     {
                         inputLines[i] = string.Format(
                             System.Globalization.CultureInfo.InvariantCulture,
                             "{0} {1} {2} {3}",
                             prefix,
-                            yDisplay,
-                            zDisplay,
-                            yDisplayFinal);
+                            x,
+                            z,
+                            -y);
                         modified = true;
                         continue;
                     }
@@ -905,9 +902,9 @@ namespace welnoVo.Rhino
                         System.Globalization.CultureInfo.InvariantCulture,
                         "{0} {1} {2} {3}",
                         prefix,
-                        yDisplay,
-                        zDisplay,
-                        yDisplayFinal);
+                        x,
+                        z,
+                        -y);
                     for (int t = 4; t < parts.Length; t++)
                     {
                         build.Append(' ');
@@ -942,67 +939,67 @@ namespace welnoVo.Rhino
             try
             {
                 string[] allLines = File.ReadAllLines(path);
-                double min_x_all = double.MaxValue;
-                double min_y_all = double.MaxValue;
-                double min_z_all = double.MaxValue;
-                double max_x_all = double.MinValue;
-                double max_y_all = double.MinValue;
-                double max_z_all = double.MinValue;
+                double minX = double.MaxValue;
+                double minY = double.MaxValue;
+                double minZ = double.MaxValue;
+                double maxX = double.MinValue;
+                double maxY = double.MinValue;
+                double maxZ = double.MinValue;
                 bool hadVertex = false;
-                foreach (string rawLine in allLines)
+                foreach (string line in allLines)
                 {
-                    if (rawLine.Length == 0)
+                    if (line.Length == 0)
                     {
                         continue;
                     }
-                    string lineTrim = rawLine.TrimStart();
-                    if (lineTrim.Length == 0 || lineTrim[0] == '#')
+                    string trimmed = line.TrimStart();
+                    if (trimmed.Length == 0 || trimmed[0] == '#')
                     {
                         continue;
                     }
-                    string[] fields = rawLine.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                     // Only positions are measured and shifted. Normals ("vn") and texture
                     // coordinates are independent of translation.
-                    if (fields.Length < 4 || fields[0] != "v")
+                    if (parts.Length < 4 || parts[0] != "v")
                     {
                         continue;
                     }
-                    if (!double.TryParse(fields[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double vxParsed))
+                    if (!double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double x))
                     {
                         continue;
                     }
-                    if (!double.TryParse(fields[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double vyParsed))
+                    if (!double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double y))
                     {
                         continue;
                     }
-                    if (!double.TryParse(fields[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double vzParsed))
+                    if (!double.TryParse(parts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double z))
                     {
                         continue;
                     }
                     hadVertex = true;
-                    if (vxParsed < min_x_all)
+                    if (x < minX)
                     {
-                        min_x_all = vxParsed;
+                        minX = x;
                     }
-                    if (vxParsed > max_x_all)
+                    if (x > maxX)
                     {
-                        max_x_all = vxParsed;
+                        maxX = x;
                     }
-                    if (vyParsed < min_y_all)
+                    if (y < minY)
                     {
-                        min_y_all = vyParsed;
+                        minY = y;
                     }
-                    if (vyParsed > max_y_all)
+                    if (y > maxY)
                     {
-                        max_y_all = vyParsed;
+                        maxY = y;
                     }
-                    if (vzParsed < min_z_all)
+                    if (z < minZ)
                     {
-                        min_z_all = vzParsed;
+                        minZ = z;
                     }
-                    if (vzParsed > max_z_all)
+                    if (z > maxZ)
                     {
-                        max_z_all = vzParsed;
+                        maxZ = z;
                     }
                 }
                 // A file with no parsable "v" lines is left as it is. Otherwise the
@@ -1013,65 +1010,65 @@ namespace welnoVo.Rhino
                 }
                 // This is the midpoint of the bounding box, not the mean of the vertices. For
                 // example, x values from 2 to 10 give a centre of 6, so x = 2 becomes -4.
-                double baryCenterX = (min_x_all + max_x_all) * 0.5;
-                double baryCenterY = (min_y_all + max_y_all) * 0.5;
-                double baryCenterZ = (min_z_all + max_z_all) * 0.5;
-                for (int w = 0; w < allLines.Length; w++)
+                double centerX = (minX + maxX) * 0.5;
+                double centerY = (minY + maxY) * 0.5;
+                double centerZ = (minZ + maxZ) * 0.5;
+                for (int i = 0; i < allLines.Length; i++)
                 {
-                    string raw = allLines[w];
-                    if (raw.Length == 0)
+                    string line = allLines[i];
+                    if (line.Length == 0)
                     {
                         continue;
                     }
-                    string traim = raw.TrimStart();
-                    if (traim.Length == 0 || traim[0] == '#')
+                    string trimmed = line.TrimStart();
+                    if (trimmed.Length == 0 || trimmed[0] == '#')
                     {
                         continue;
                     }
-                    string[] parSeg = raw.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (parSeg.Length < 4 || parSeg[0] != "v")
+                    string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length < 4 || parts[0] != "v")
                     {
                         continue;
                     }
-                    if (!double.TryParse(parSeg[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double shXin))
+                    if (!double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double x))
                     {
                         continue;
                     }
-                    if (!double.TryParse(parSeg[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double shYin))
+                    if (!double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double y))
                     {
                         continue;
                     }
-                    if (!double.TryParse(parSeg[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double shZin))
+                    if (!double.TryParse(parts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double z))
                     {
                         continue;
                     }
-                    shXin -= baryCenterX;
-                    shYin -= baryCenterY;
-                    shZin -= baryCenterZ;
-                    if (parSeg.Length == 4)
+                    x -= centerX;
+                    y -= centerY;
+                    z -= centerZ;
+                    if (parts.Length == 4)
                     {
-                        allLines[w] = string.Format(
+                        allLines[i] = string.Format(
                             System.Globalization.CultureInfo.InvariantCulture,
                             "v {0} {1} {2}",
-                            shXin,
-                            shYin,
-                            shZin);
+                            x,
+                            y,
+                            z);
                     }
                     else
                     {
-                        var bldSh = new StringBuilder();
-                        bldSh.AppendFormat(
+                        var build = new StringBuilder();
+                        build.AppendFormat(
                             System.Globalization.CultureInfo.InvariantCulture,
                             "v {0} {1} {2}",
-                            shXin,
-                            shYin,
-                            shZin);
-                        for (int sg = 4; sg < parSeg.Length; sg++)
+                            x,
+                            y,
+                            z);
+                        for (int t = 4; t < parts.Length; t++)
                         {
-                            bldSh.Append(' ');
-                            bldSh.Append(parSeg[sg]);
+                            build.Append(' ');
+                            build.Append(parts[t]);
                         }
-                        allLines[w] = bldSh.ToString();
+                        allLines[i] = build.ToString();
                     }
                 }
                 File.WriteAllLines(path, allLines);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -69,12 +68,7 @@ namespace welnoVo.Rhino
                 var responseText = await response.Content.ReadAsStringAsync();
 
                 if (!response.IsSuccessStatusCode)
-                {
-                    if (response.StatusCode == HttpStatusCode.NotFound)
-                        return null;
-
                     return null;
-                }
 
                 if (string.IsNullOrWhiteSpace(responseText) || responseText.Trim().ToLower() == "null")
                     return null;
@@ -438,9 +432,7 @@ namespace welnoVo.Rhino
                     stat == "finished" ||
                     stat == "complete";
 
-                bool hasOutput = resultData["output"] != null;
-
-                if ((completed || mediaUrls.Count > 0 || hasOutput) && mediaUrls.Count > 0)
+                if (mediaUrls.Count > 0)
                 {
                     status?.Invoke("Downloading…", true);
 
